@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+namespace Prime31
+{
+	/// <summary>
+	/// Empty GUI shell with no members.
+	/// </summary>
+	public class GameCenterGUIManager : MonoBehaviourGUI
+	{}
+}
