@@ -23,7 +23,7 @@ public class MultiplayerScene : MonoBehaviour {
 	public SpriteText[] avatarReadyText;		// initialized on editor (array of length 2)
 	#endregion
 
-	Tree[] trees;								// loaded from environment.
+	TreeManager[] trees;						// loaded from environment.
 	
 	#region prefs keys
 	public const string PrefsKey_TotalMatches = "timber_totalmatcherMP";

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Steamworks;
+using Achievement;
 
 /// <summary>
 /// Unity component that builds the Steam subsystems and acts as the game's IPlatform by forwarding
