@@ -564,6 +564,7 @@ and logs in to the Steam back-end.
     void Update()
     {
 		GameServer.RunCallbacks();
+		ReceiveNetworkData();
 		SendUpdatedServerDetailsToSteam();
 
 
