@@ -409,7 +409,7 @@ public class Scene
             }
             else if (button != null)
             {
-                output.WriteLine((gamepad.ActiveControl == child.gameObject ? "> " : "  ") + "(" + child.name + ")" + (button.controlIsEnabled ? "" : " disabled"));
+                output.WriteLine((InputAdapter.IsUsingJoystick() && gamepad.ActiveControl == child.gameObject ? "> " : "  ") + "(" + child.name + ")" + (button.controlIsEnabled ? "" : " disabled"));
             }
             ShowChildren(child, output);
         }

@@ -61,7 +61,7 @@ public class StartupTests
         Assert.Contains("[MultiplayerPanel]", scene.Screen());
     }
 
-    /// <summary>The built example run with launch options: what --logs, --startover and --touchInput change.</summary>
+    /// <summary>The built example run with launch options: what --logs, --startover, --touchInput and +connect_lobby change.</summary>
     [Fact]
     public void LaunchOptionsChangeWhatTheUserSees()
     {
@@ -89,6 +89,10 @@ public class StartupTests
         Assert.DoesNotContain("MyProfilePrefs.Load -> Success!", fresh);
         Assert.Contains("Skill: ---", fresh);
         Assert.Contains("Rank: ---", fresh);
+
+        string invited = RunExample("+connect_lobby 12345", TestScene.cloudDir);
+        Assert.Contains("Failed to enter lobby!", invited);
+        Assert.DoesNotContain("[TitlePanel]", invited);
     }
 
     static string RunExample(string args, string cloudDir)

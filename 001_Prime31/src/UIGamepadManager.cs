@@ -491,7 +491,7 @@ public class UIGamepadManager : MonoBehaviour
 	/// <summary>
 	/// Stick values with magnitude below 0.65 count as zero, so slight drift never moves focus.
 	/// </summary>
-	private float deadzone = 0.5f;
+	private float deadzone = 0.65f;
 	private bool useGamepadIfAvailable = true;
 	private UIGamepadCompass activeCompass = null;
 	private AutoSpriteControlBase activeControl;
@@ -639,7 +639,7 @@ public class UIGamepadManager : MonoBehaviour
 			{
 				if(activeControl is UIButton)
 				{
-					;
+					ReleaseButton(activeControl as UIButton);
 				}
 			}
 		}

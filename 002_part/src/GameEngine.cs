@@ -238,11 +238,16 @@ public class GameEngine : MonoBehaviour, IGameEngine, INetworkClient
 	}
 
 	/// <summary>
-	/// Called after the player trees are built: the menu's tree gets the profile's lumberjack; the
-	/// multiplayer modes set theirs up themselves.
+	/// Called after the player trees are built: reused trees are put where this player count wants
+	/// them (the environment only places the trees it creates), and the menu's tree gets the
+	/// profile's lumberjack; the multiplayer modes set theirs up themselves.
 	/// </summary>
 	public void InitializeExtraTrees()
 	{
+		for (int i = 0; i < environment.PlayerCount; i++)
+		{
+			environment.getTreeManager(i).transform.localPosition = environment.isMultiplayer ? environment.treePosition[i].localPosition : Vector3.zero;
+		}
 		if (mode == GameMode.SinglePlayer)
 		{
 			initCurrentTimber(CurrentLumber, true, PlayerId.One);

@@ -134,6 +134,12 @@ namespace Steamworks
                 ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, score, null, 0);
         }
 
+        /// <summary>Sets and stores one of the peer's stats; global stats count it.</summary>
+        public void SetStat(string name, double value)
+        {
+            User.stats[name] = value;
+        }
+
         /// <summary>As if the local user accepted this peer's invite in the overlay: posts GameLobbyJoinRequested_t.</summary>
         public void RequestJoin(CSteamID lobby)
         {
