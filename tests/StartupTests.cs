@@ -13,7 +13,8 @@ public class StartupTests
         Assert.Contains("[TitlePanel]", screen);
         Assert.Contains("[MultiplayerPanel]", screen);
         Assert.Contains("[AvatarPanel]", screen);
-        Assert.NotNull(((SteamPlatform)Platform.Current).Network);
+        SteamPlatform platform = (SteamPlatform)Platform.Current;
+        Assert.True(platform.AchievementsStats != null && platform.Cloud != null && platform.Network != null && platform.Utilities != null);
         Assert.Equal(1, scene.engine.environment.PlayerCount);
         TestScene.NoExceptions();
     }

@@ -762,7 +762,7 @@ and logs in to the Steam back-end.
 
 		// The name comes from the local player's name when a MultiplayerManager is present;
 		// otherwise a fixed fallback is used.
-		string mission = multiplayerManager ? string.Format(string.Format("{0}'s game", multiplayerManager.GetLocalPlayerName())) : "Timberman!";
+		string mission = multiplayerManager ? string.Format("{0}'s game", multiplayerManager.GetLocalPlayerName()) : "Timberman!";
 		m_sServerName = mission;
 
         SteamGameServer.SetMaxPlayerCount(MAX_PLAYERS);
