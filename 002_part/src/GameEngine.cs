@@ -261,10 +261,6 @@ public class GameEngine : MonoBehaviour, IGameEngine, INetworkClient
 		{
 			return;
 		}
-		if (tree.lumberJack != null)
-		{
-			tree.DestroyLumberJack();
-		}
 		GameObject prefab = lumberjackPrefabs[lumberId >= 0 && lumberId < lumberjackPrefabs.Length ? lumberId : 0];
 		GameObject lumberjack = (GameObject)Instantiate(prefab);
 		environment.setLumberJack(lumberjack.GetComponent<Lumberjack>(), colliderActive, (int)playerId);
