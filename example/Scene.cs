@@ -169,7 +169,6 @@ public class Scene
         endPanel.pucharki = new GameObject[] { Child(end, "Trophy1"), Child(end, "Trophy2") };
         endPanel.winLoseTexts = new SpriteText[] { Text(end, "Result1"), Text(end, "Result2") };
         endPanel.playButton = Button(end, "Play", engine, "EndPanelPlay");
-        Row(endPanel.playButton, Button(end, "EndLeave", multiplayerScene, "LeaveLobby"));
 
         GameObject rematch = engine.panels[(int)PanelId.RematchPanel].gameObject;
         Row(Button(rematch, "RematchYes", multiplayerScene, "RematchYes"), Button(rematch, "RematchNo", multiplayerScene, "RematchNo"));
