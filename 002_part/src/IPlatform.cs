@@ -19,7 +19,6 @@ public interface IPlatform
 
     // Statistics and achievements
     void SetStatsInt(StatisticID statID, int value, bool send = true);
-    bool StoreStats();
     void UnlockAchievement(AchievementID achievementID);
     void ProgressAchievement(AchievementID achievementID, uint currProgress, uint maxProgress);
 

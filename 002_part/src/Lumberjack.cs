@@ -13,8 +13,6 @@ public class Lumberjack : MonoBehaviour {
     private bool dieShown;
     private GameObject rip;
 
-    public bool DieShown { get { return dieShown; } }
-
     public bool isAlive()
     {
         return alive;

@@ -14,7 +14,6 @@ public class StripeManagerMulti : MonoBehaviour {
 
     private float energy = 0.5f;
     private GameMode mode;
-    private MultiplayerManager manager;
     private bool killed;
 
     public float GetServerEnergy { get { return energy; } }
@@ -22,7 +21,6 @@ public class StripeManagerMulti : MonoBehaviour {
     public void Initialize(GameMode mode, MultiplayerManager manager)
     {
         this.mode = mode;
-        this.manager = manager;
         energy = 0.5f;
         killed = false;
     }
