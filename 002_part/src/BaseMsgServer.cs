@@ -14,11 +14,6 @@ public class BaseMsgServer
 		this.eMessage = eMessage;
 	}
 
-	public EMessage GetEMessage()
-	{
-		return eMessage;
-	}
-
 	public byte[] ToBytes()
 	{
 		using (var stream = new MemoryStream())

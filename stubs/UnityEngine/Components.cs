@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public enum FilterMode { Point, Bilinear, Trilinear }
 
@@ -82,7 +82,6 @@ namespace UnityEngine
         {
             switch (format)
             {
-                case TextureFormat.Alpha8: return 1;
                 case TextureFormat.RGB24: return 3;
                 default: return 4;
             }
@@ -95,8 +94,6 @@ namespace UnityEngine
             data = (byte[])bytes.Clone();
         }
 
-        public byte[] GetRawTextureData() { return (byte[])data.Clone(); }
-
         public void Apply() { }
 
         // The screen is blank in the stand-in: the read area becomes zeros.
@@ -106,19 +103,6 @@ namespace UnityEngine
             for (int y = destY; y < destY + (int)source.height && y < height; y++)
                 for (int x = destX; x < destX + (int)source.width && x < width; x++)
                     if (x >= 0 && y >= 0) Array.Clear(data, (y * width + x) * bpp, bpp);
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            int bpp = BytesPerPixel(format);
-            int i = (y * width + x) * bpp;
-            switch (format)
-            {
-                case TextureFormat.Alpha8: return new Color(1f, 1f, 1f, data[i] / 255f);
-                case TextureFormat.RGB24: return new Color(data[i] / 255f, data[i + 1] / 255f, data[i + 2] / 255f);
-                case TextureFormat.ARGB32: return new Color(data[i + 1] / 255f, data[i + 2] / 255f, data[i + 3] / 255f, data[i] / 255f);
-                default: return new Color(data[i] / 255f, data[i + 1] / 255f, data[i + 2] / 255f, data[i + 3] / 255f);
-            }
         }
     }
 

@@ -34,9 +34,7 @@ namespace UnityEngine
 
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
-        public static bool GetMouseButton(int button) { return held.Contains(MouseKey(button)); }
         public static bool GetMouseButtonDown(int button) { return down.Contains(MouseKey(button)); }
-        public static bool GetMouseButtonUp(int button) { return up.Contains(MouseKey(button)); }
 
         static string MouseKey(int button) { return "\0mouse" + button; }
 

@@ -64,8 +64,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t) { Host.QueueDestroy(obj, t); }
 
-        public static void DestroyImmediate(Object obj) { Host.DestroyNow(obj); }
-
         public static void DontDestroyOnLoad(Object target) { }
 
         public static Object FindObjectOfType(Type type)

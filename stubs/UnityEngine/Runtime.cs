@@ -102,7 +102,6 @@ namespace UnityEngine
 
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.ToString()); }
 
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
 
         static void Write(LogType type, string text)
         {

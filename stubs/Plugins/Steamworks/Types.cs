@@ -191,7 +191,7 @@ namespace Steamworks
     // Callback structs. The k_iCallback numbers are the stand-in's own, one per struct.
 
     public struct SteamServersConnected_t { public const int k_iCallback = 1; }
-    public struct SteamServerConnectFailure_t { public const int k_iCallback = 2; public EResult m_eResult; public bool m_bStillRetrying; }
+    public struct SteamServerConnectFailure_t { public const int k_iCallback = 2; public EResult m_eResult; }
     public struct SteamServersDisconnected_t { public const int k_iCallback = 3; public EResult m_eResult; }
     public struct ValidateAuthTicketResponse_t { public const int k_iCallback = 4; public CSteamID m_SteamID; public EAuthSessionResponse m_eAuthSessionResponse; public CSteamID m_OwnerSteamID; }
     public struct GSPolicyResponse_t { public const int k_iCallback = 5; public byte m_bSecure; }
