@@ -82,13 +82,14 @@ public class ServerTests
             scene.Run(1f);
         }
         Assert.Equal(1, scene.server.m_uPlayerCount);
-        Assert.True(SteamPeer.ServerDetails.Users.ContainsKey(bob.SteamID));
+        Assert.Equal("Bob", SteamPeer.ServerDetails.Users[bob.SteamID].Key);
 
         reply = Ask(scene, bob, BitConverter.GetBytes((int)EMessage.k_EMsgClientPing));
         Assert.Equal(EMessage.k_EMsgServerPingResponse, Id(reply));
         Send(bob, BitConverter.GetBytes((int)EMessage.k_EMsgClientLeavingServer));
         scene.Run(0.1f);
         Assert.Equal(0, scene.server.m_uPlayerCount);
+        Assert.False(SteamPeer.ServerDetails.Users.ContainsKey(bob.SteamID));
         TestScene.NoExceptions();
     }
 

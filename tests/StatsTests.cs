@@ -5,7 +5,7 @@ using Xunit;
 
 public class StatsTests
 {
-    /// <summary>A stored int stat reads back after a new request; the lumberjack achievement progresses, unlocks and resets.</summary>
+    /// <summary>A stored int stat reads back after a new request; the lumberjack achievement progresses, unlocks and resets, each read back after a new request.</summary>
     [Fact]
     public void StatsAndAchievementsGoThroughThePlatform()
     {
@@ -25,9 +25,13 @@ public class StatsTests
         Assert.False(achieved);
         MyProfilePrefs.SetInt(GameEngine.PrefsKey_LumberUnlocked + 1, 1);
         scene.engine.CheckUnlockedTimbermansNumber();
+        platform.RequestCurrentStats(null);
+        scene.Run(0.2f);
         SteamUserStats.GetAchievement(name, out achieved);
         Assert.True(achieved);
         platform.ResetAchievement(AchievementID.all_lumberjacks_unlocked);
+        platform.RequestCurrentStats(null);
+        scene.Run(0.2f);
         SteamUserStats.GetAchievement(name, out achieved);
         Assert.False(achieved);
         TestScene.NoExceptions();

@@ -9,14 +9,13 @@ public class ClientConnectionData_t
 	public bool m_bActive;
 	public CSteamID m_SteamIDUser;
 	public float m_ulTickCountLastData;
-	public string PersonaName = "";
+	public string PersonaName { get { return SteamFriends.GetFriendPersonaName(m_SteamIDUser); } }
 
 	public void Clear()
 	{
 		m_bActive = false;
 		m_SteamIDUser = new CSteamID();
 		m_ulTickCountLastData = 0;
-		PersonaName = "";
 	}
 
 	public void CopyFrom(ClientConnectionData_t other)
@@ -24,6 +23,5 @@ public class ClientConnectionData_t
 		m_bActive = other.m_bActive;
 		m_SteamIDUser = other.m_SteamIDUser;
 		m_ulTickCountLastData = other.m_ulTickCountLastData;
-		PersonaName = other.PersonaName;
 	}
 }

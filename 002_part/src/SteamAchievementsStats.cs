@@ -171,6 +171,7 @@ public class SteamAchievementsStats
         Achievement_t achievement = achievements[id];
         achievement.m_bAchieved = true;
         SteamUserStats.SetAchievement(achievement.m_strAchievementID);
+        StoreStats();
     }
 
     public void ResetAchievement(AchievementID id)
@@ -178,6 +179,7 @@ public class SteamAchievementsStats
         Achievement_t achievement = achievements[id];
         achievement.m_bAchieved = false;
         SteamUserStats.ClearAchievement(achievement.m_strAchievementID);
+        StoreStats();
     }
 
     /// <summary>

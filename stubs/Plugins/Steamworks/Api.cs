@@ -78,6 +78,13 @@ namespace Steamworks
             return SteamBackend.Local.name;
         }
 
+        /// <summary>The name of any user the back end knows; "" for others.</summary>
+        public static string GetFriendPersonaName(CSteamID steamIDFriend)
+        {
+            SteamUserRecord user = SteamBackend.FindUser(steamIDFriend);
+            return user == null ? "" : user.name;
+        }
+
         public static int GetMediumFriendAvatar(CSteamID steamIDFriend)
         {
             return SteamBackend.AvatarHandle(steamIDFriend);
@@ -364,18 +371,18 @@ namespace Steamworks
             return SteamBackend.BeginAuth(Server, pAuthTicket, cbAuthTicket, steamID);
         }
 
+        /// <summary>The user has left the server: its auth session and user data go.</summary>
         public static void EndAuthSession(CSteamID steamID)
         {
-            if (Server != null)
-                Server.authSessions.Remove(steamID.m_SteamID);
+            if (Server == null)
+                return;
+            Server.authSessions.Remove(steamID.m_SteamID);
+            Server.users.Remove(steamID.m_SteamID);
         }
 
-        /// <summary>The user has left the server: its auth session and user data go.</summary>
         public static void SendUserDisconnect(CSteamID steamIDUser)
         {
             EndAuthSession(steamIDUser);
-            if (Server != null)
-                Server.users.Remove(steamIDUser.m_SteamID);
         }
     }
 
