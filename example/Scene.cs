@@ -110,11 +110,12 @@ public class Scene
         GameObject lobby = engine.panels[(int)PanelId.LobbyPanel].gameObject;
         engine.lobbyPanel = lobby.AddComponent<LobbyPanel>();
         UIButton ready = Button(lobby, "Ready", multiplayerScene, "ToggleReady");
-        Column(ready, Button(lobby, "Leave", multiplayerScene, "LeaveLobby"));
         engine.lobbyPanel.buttonToHover = ready.gameObject;
         multiplayerScene.readyToggleBtn = ready;
 
+        // The avatars panel is up for the whole online session: its button leaves at any time.
         GameObject avatars = engine.panels[(int)PanelId.AvatarsPanel].gameObject;
+        Column(ready, Button(lobby, "Leave", multiplayerScene, "LeaveLobby"), Button(avatars, "LeaveMatch", multiplayerScene, "LeaveLobby"));
         multiplayerScene.avatarRenderer = new Renderer[2];
         multiplayerScene.avatarNames = new TextMesh[2];
         multiplayerScene.avatarSkill = new SpriteText[2];
@@ -310,57 +311,66 @@ public class Scene
         {
             return true;
         }
-        switch (words[0].ToLowerInvariant())
+        try
         {
-            case "quit":
-                return false;
-            case "show":
-                Show(output);
-                break;
-            case "wait":
-                Run(float.Parse(words[1], CultureInfo.InvariantCulture));
-                break;
-            case "tap":
-                UIButton button;
-                if (!buttons.TryGetValue(words[1], out button))
-                {
-                    output.WriteLine("No button " + words[1] + "; buttons: " + string.Join(", ", buttons.Keys));
-                }
-                else if (!button.gameObject.activeInHierarchy || !UIManager.instance.Tap(button))
-                {
-                    output.WriteLine(words[1] + " is not there or input is blocked");
-                }
-                Host.Frame();
-                break;
-            case "press":
-                string input = InputAdapter.Instance.GetNameId(words[2], int.Parse(words[1]));
-                Input.SetButton(input, true);
-                Host.Frame();
-                Input.SetButton(input, false);
-                Host.Frame();
-                break;
-            case "axis":
-                Input.SetAxis(InputAdapter.Instance.GetNameId(words[2], int.Parse(words[1])), float.Parse(words[3], CultureInfo.InvariantCulture));
-                Host.Frame();
-                break;
-            case "device":
-                InputAdapter.Instance.JoystickPluged = words[1].ToLowerInvariant() == "joystick";
-                InputAdapter.Instance.SetDevice(InputAdapter.Instance.JoystickPluged ? InputDevice.Joystick : InputDevice.KeyboardAndMouse);
-                Host.Frame();
-                break;
-            case "click":
-                Input.mousePosition = new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), Screen.height / 2f, 0f);
-                Input.SetMouseButton(0, true);
-                Host.Frame();
-                Input.SetMouseButton(0, false);
-                Host.Frame();
-                break;
-            default:
-                output.WriteLine("Commands: tap <button>, press <player> <input>, axis <player> <axis> <value>, device joystick|mouse, click <x>, wait <seconds>, show, quit");
-                break;
+            switch (words[0].ToLowerInvariant())
+            {
+                case "quit":
+                    return false;
+                case "show":
+                    Show(output);
+                    break;
+                case "wait":
+                    Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    break;
+                case "tap":
+                    UIButton button;
+                    if (!buttons.TryGetValue(words[1], out button))
+                    {
+                        output.WriteLine("No button " + words[1] + "; buttons: " + string.Join(", ", buttons.Keys));
+                    }
+                    else if (!button.gameObject.activeInHierarchy || !UIManager.instance.Tap(button))
+                    {
+                        output.WriteLine(words[1] + " is not there or input is blocked");
+                    }
+                    Host.Frame();
+                    break;
+                case "press":
+                    string input = InputAdapter.Instance.GetNameId(words[2], int.Parse(words[1]));
+                    Input.SetButton(input, true);
+                    Host.Frame();
+                    Input.SetButton(input, false);
+                    Host.Frame();
+                    break;
+                case "axis":
+                    Input.SetAxis(InputAdapter.Instance.GetNameId(words[2], int.Parse(words[1])), float.Parse(words[3], CultureInfo.InvariantCulture));
+                    Host.Frame();
+                    break;
+                case "device":
+                    InputAdapter.Instance.JoystickPluged = words[1].ToLowerInvariant() == "joystick";
+                    InputAdapter.Instance.SetDevice(InputAdapter.Instance.JoystickPluged ? InputDevice.Joystick : InputDevice.KeyboardAndMouse);
+                    Host.Frame();
+                    break;
+                case "click":
+                    Input.mousePosition = new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), Screen.height / 2f, 0f);
+                    Input.SetMouseButton(0, true);
+                    Host.Frame();
+                    Input.SetMouseButton(0, false);
+                    Host.Frame();
+                    break;
+                default:
+                    output.WriteLine(Usage);
+                    break;
+            }
+        }
+        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
+        {
+            output.WriteLine(Usage);
         }
         return true;
     }
+
+    const string Usage = "Commands: tap <button>, press <player> <input>, axis <player> <axis> <value>, device joystick|mouse, click <x>, wait <seconds>, show, quit";
 
     /// <summary>
     /// The screen: each panel that is in, with its texts and buttons; '>' marks the gamepad focus.
@@ -380,8 +390,17 @@ public class Scene
             for (int i = 0; i < engine.environment.PlayerCount; i++)
             {
                 TreeManager tree = engine.environment.getTreeManager(i);
-                output.WriteLine(string.Format("Tree {0}: points {1}, lumberjack {2}", i + 1, tree.Points,
-                    tree.lumberJack == null ? "none" : tree.lumberJack.isAlive() ? (tree.lumberJack.isLeft ? "left" : "right") : "dead"));
+                string branches = "";
+                for (int level = 0; level < 4; level++)
+                {
+                    branches += " " + "-LR"[tree.GetBranch(level)];
+                }
+                output.WriteLine(string.Format("Tree {0}: points {1}, lumberjack {2}, branches from his level up:{3}", i + 1, tree.Points,
+                    tree.lumberJack == null ? "none" : tree.lumberJack.isAlive() ? (tree.lumberJack.isLeft ? "left" : "right") : "dead", branches));
+            }
+            if (engine.environment.isMultiplayer)
+            {
+                output.WriteLine(string.Format(CultureInfo.InvariantCulture, "Stripe: {0:0.00} (0 kills player 1, 1 kills player 2)", multiplayerScene.GetServerEnergy));
             }
         }
     }
@@ -432,5 +451,6 @@ public class MenuHost : MonoBehaviour
     public void HideHelp()
     {
         GameEngine.Instance.DismissPanel(PanelId.HelpPanel);
+        GameEngine.Instance.BringInPanel(PanelId.MultiplayerPanel);
     }
 }

@@ -26,7 +26,7 @@ public class GamepadTests
         return scene.gamepad.ActiveControl == null ? null : scene.gamepad.ActiveControl.name;
     }
 
-    /// <summary>The stick moves focus (repeat while held, at once on reversal), Submit taps it, and a panel brought in again gets its button back.</summary>
+    /// <summary>The stick moves focus (repeat while held, at once on reversal), Submit taps it; a panel brought in focuses its first button shown, or its remembered one.</summary>
     [Fact]
     public void StickMovesFocusSubmitTapsItAndPanelsGetTheirButtonBack()
     {
@@ -44,11 +44,13 @@ public class GamepadTests
         Assert.False(scene.engine.IsPanelActive(PanelId.HelpPanel));
         scene.Run(0.2f);
         Assert.True(scene.engine.IsPanelActive(PanelId.HelpPanel));
-        Push(scene, "0 Vertical 1", 1);
-        scene.engine.BringInPanel(PanelId.TitlePanel);
-        Assert.Equal("Help", Focus(scene));
+        Assert.Equal("HelpNext", Focus(scene));
+        Push(scene, "0 Horizontal 1", 1);
+        Assert.Equal("HelpBack", Focus(scene));
+        Do(scene, "tap HelpBack");
+        Assert.Equal("QuickPlay", Focus(scene));
         scene.engine.BringInPanel(PanelId.HelpPanel);
-        Assert.Equal("LocalPlay", Focus(scene));
+        Assert.Equal("HelpBack", Focus(scene));
         TestScene.NoExceptions();
     }
 
@@ -74,13 +76,14 @@ public class GamepadTests
         TestScene.NoExceptions();
     }
 
-    /// <summary>A repeat button is pressed on Submit down and runs on Submit up; the mouse takes the outline off, the joystick puts it back.</summary>
+    /// <summary>A repeat button is pressed on Submit down and runs on Submit up; the mouse takes the outline off the focus, the joystick puts it back.</summary>
     [Fact]
     public void RepeatButtonPressAndReleaseAndMouseRemovesOutline()
     {
         Scene scene = TestScene.Start();
         UIButton help = scene.buttons["Help"];
-        Material look = help.GetComponent<Renderer>().material;
+        UIButton next = scene.buttons["HelpNext"];
+        Material look = next.GetComponent<Renderer>().material;
         help.repeat = true;
         Do(scene, "device joystick");
         Push(scene, "0 Vertical -1", 4);
@@ -92,13 +95,13 @@ public class GamepadTests
         Input.SetButton(submit, false);
         Host.Frame();
         Assert.True(scene.engine.IsPanelActive(PanelId.HelpPanel));
-        Assert.Equal(UIButton.CONTROL_STATE.OVER, help.controlState);
+        Assert.Equal(UIButton.CONTROL_STATE.OVER, next.controlState);
         Assert.Equal(scene.gamepad.outlineColor, look.color);
         Do(scene, "device mouse");
         Assert.Equal(scene.gamepad.defaultColor, look.color);
-        Assert.Equal(UIButton.CONTROL_STATE.NORMAL, help.controlState);
-        Push(scene, "0 Vertical 1", 1);
-        Assert.Equal("Help", Focus(scene));
+        Assert.Equal(UIButton.CONTROL_STATE.NORMAL, next.controlState);
+        Push(scene, "0 Horizontal 1", 1);
+        Assert.Equal("HelpNext", Focus(scene));
         Do(scene, "device joystick");
         Assert.Equal(scene.gamepad.outlineColor, look.color);
         TestScene.NoExceptions();

@@ -66,6 +66,39 @@ public class LocalMatchTests
         TestScene.NoExceptions();
     }
 
+    /// <summary>
+    /// Leaving mid-round in the menu's environment leaves its tree unplayable; leaving in the
+    /// count-down stops it.
+    /// </summary>
+    [Fact]
+    public void LeavingAMatchLeavesNoPlayableTreeAndNoCountDown()
+    {
+        Scene scene = TestScene.Start();
+        int seed = 0;
+        while (new System.Random(seed).Next(0, 4) != 0)
+        {
+            seed++;
+        }
+        Random.InitState(seed);
+        scene.Command("tap LocalPlay", TextWriter.Null);
+        scene.Run(4.5f);
+        TreeManager tree = scene.engine.environment.getTreeManager(0);
+        scene.Command("tap LocalBack", TextWriter.Null);
+        scene.Run(1f);
+        Assert.Same(tree, scene.engine.environment.getTreeManager(0));
+        scene.Command("press 0 Left", TextWriter.Null);
+        scene.Command("press 0 Right", TextWriter.Null);
+        Assert.Equal(0, tree.Points);
+        Assert.Null(tree.networkClient);
+
+        scene.Command("tap LocalPlay", TextWriter.Null);
+        scene.Run(1.5f);
+        scene.Command("tap LocalBack", TextWriter.Null);
+        scene.Run(3f);
+        Assert.False(scene.engine.IsPanelActive(PanelId.InGamePanel));
+        TestScene.NoExceptions();
+    }
+
     [Fact]
     public void EachRoundTakesAnotherEnvironmentAndRestartCountsFromOne()
     {

@@ -96,7 +96,7 @@ public class OnlineMatchTests
         {
             bob.Run(4.5f);
             Assert.Equal(ClientState.Playing, scene.multiplayerManager.ClientState);
-            scene.Command("press 0 Right", TextWriter.Null);
+            scene.Command(round == 1 ? "click 900" : "press 0 Right", TextWriter.Null);
             bob.Send(new PlayerUpdateMessage(new byte[] { 1, 1 }, new byte[] { 1, 1 }, 0.5f));
             bob.Run(0.2f);
             Assert.Equal(1, scene.engine.GetPlayerPoints(PlayerId.One));
@@ -130,6 +130,9 @@ public class OnlineMatchTests
         Assert.True(scene.engine.IsPanelActive(PanelId.RematchPanel));
         scene.Command("tap RematchNo", TextWriter.Null);
         Assert.True(scene.engine.IsPanelActive(PanelId.EndMultiplayerGamePanel));
+        scene.Command("tap LeaveMatch", TextWriter.Null);
+        scene.Run(1f);
+        Assert.Contains("[MultiplayerPanel]", scene.Screen());
         TestScene.NoExceptions();
 
         Scene again = TestScene.Start(keepCloud: true);

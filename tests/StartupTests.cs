@@ -91,12 +91,13 @@ public class StartupTests
         Assert.Contains("Skill: ---", fresh);
         Assert.Contains("Rank: ---", fresh);
 
-        string invited = RunExample("+connect_lobby 12345", TestScene.cloudDir);
-        Assert.Contains("Failed to enter lobby!", invited);
-        Assert.DoesNotContain("[TitlePanel]", invited);
+        string[] invited = RunExample("+connect_lobby 12345", TestScene.cloudDir, "show\ntap OK\nwait 1\nshow\n").Split("(OK)");
+        Assert.Contains("Failed to enter lobby!", invited[0]);
+        Assert.DoesNotContain("[TitlePanel]", invited[0]);
+        Assert.Contains("[MultiplayerPanel]", invited[1]);
     }
 
-    static string RunExample(string args, string cloudDir)
+    static string RunExample(string args, string cloudDir, string commands = "show\n")
     {
         string dll = Path.Combine(AppContext.BaseDirectory, "example.dll");
         Assert.True(File.Exists(dll), dll);
@@ -109,7 +110,7 @@ public class StartupTests
         {
             var output = process.StandardOutput.ReadToEndAsync();
             var error = process.StandardError.ReadToEndAsync();
-            process.StandardInput.Write("show\nquit\n");
+            process.StandardInput.Write(commands + "quit\n");
             process.StandardInput.Close();
             bool exited = process.WaitForExit(60000);
             if (!exited)

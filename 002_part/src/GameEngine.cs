@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 using Achievement;
 
 /// <summary>
@@ -74,6 +75,7 @@ public class GameEngine : MonoBehaviour, IGameEngine, INetworkClient
 	int environmentId = -1;
 	int environmentSeed;
 	bool handOnFirstEnvironment;
+	bool menusHeld;
 
 	PanelId lastPanel;
 	GameObject[] lastFocusedButtons = new GameObject[System.Enum.GetValues(typeof(PanelId)).Length];
@@ -81,6 +83,7 @@ public class GameEngine : MonoBehaviour, IGameEngine, INetworkClient
 	int[] localWins = new int[2];
 	int[] localBest = new int[2];
 	bool localRoundOver;
+	IEnumerator localWarmup;
 
 	void Awake()
 	{
@@ -112,11 +115,13 @@ public class GameEngine : MonoBehaviour, IGameEngine, INetworkClient
 	}
 
 	/// <summary>
-	/// A launch that joins a lobby at once does not show the menus over the first environment.
+	/// A launch that joins a lobby at once does not show the menus over the first environment; they
+	/// stay held until the joined lobby's scene is shown, or come as at start once the join fails.
 	/// </summary>
 	public void StopShowMainMenu()
 	{
 		handOnFirstEnvironment = false;
+		menusHeld = true;
 	}
 
 	#region Panels
@@ -129,9 +134,16 @@ public class GameEngine : MonoBehaviour, IGameEngine, INetworkClient
 		{
 			UIManager.instance.blockInputHard = false;
 		}
-		if (lastFocusedButtons[(int)id] != null && UIGamepadManager.Exists())
+		// A panel's remembered button takes the gamepad focus, else its first button shown.
+		GameObject focus = lastFocusedButtons[(int)id];
+		UIButton firstButton = panels[(int)id].GetComponentInChildren<UIButton>();
+		if (focus == null && firstButton != null)
 		{
-			UIGamepadManager.instance.HoverFocusTo(lastFocusedButtons[(int)id], false);
+			focus = firstButton.gameObject;
+		}
+		if (focus != null && UIGamepadManager.Exists())
+		{
+			UIGamepadManager.instance.HoverFocusTo(focus, false);
 		}
 		if (onDone != null)
 		{
@@ -146,6 +158,14 @@ public class GameEngine : MonoBehaviour, IGameEngine, INetworkClient
 		if (id == PanelId.BlackPanel)
 		{
 			UIManager.instance.blockInputHard = false;
+			menusHeld = false;
+		}
+		// The message of a failed launch join goes: the menus are built as at start.
+		else if (id == PanelId.MessagePanel && menusHeld)
+		{
+			menusHeld = false;
+			handOnFirstEnvironment = true;
+			multiplayerScene.PrepareScene(-1, -1, false, GameMode.SinglePlayer);
 		}
 		if (onDone != null)
 		{
@@ -332,8 +352,18 @@ public class GameEngine : MonoBehaviour, IGameEngine, INetworkClient
 		environment.getTreeManager(1).networkClient = this;
 		localRoundOver = false;
 		BringInPanel(PanelId.LocalMultiplayerBackButtonPanel);
-		StartCoroutine(warmupPanel.PlayNextRound(localMultiplayer.CurrentRound, OnLocalWarmup));
+		StopLocalWarmup();
+		localWarmup = warmupPanel.PlayNextRound(localMultiplayer.CurrentRound, OnLocalWarmup);
+		StartCoroutine(localWarmup);
 		BringInPanel(PanelId.WarmupPanel);
+	}
+
+	void StopLocalWarmup()
+	{
+		if (localWarmup != null)
+		{
+			StopCoroutine(localWarmup);
+		}
 	}
 
 	void OnLocalWarmup(int step)
@@ -353,6 +383,8 @@ public class GameEngine : MonoBehaviour, IGameEngine, INetworkClient
 	public void OnLocalMultiplayerEnded()
 	{
 		wasLocalMultiplayer = true;
+		StopLocalWarmup();
+		handlePlayerDiedInMultiplayer();
 		ResetLocalMultiplayerValues();
 		rightAlignedButtonPanel.gameObject.SetActive(true);
 		multiplayerScene.PrepareScene(-1, -1, false, GameMode.SinglePlayer);

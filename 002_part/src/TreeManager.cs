@@ -35,12 +35,15 @@ public class TreeManager : MonoBehaviour {
     public int Points { get { return points; } set { points = value; } }
 
     /// <summary>
-    /// Builds the column from the seed: the lowest segments are bare, the rest drawn in order.
+    /// Builds the column from the seed: the lowest segments are bare, the rest drawn in order. The
+    /// tree takes no input and has no network client until its new mode sets them.
     /// </summary>
     public void Initialize(Environment environment, int id, int seed)
     {
         this.environment = environment;
         this.id = id;
+        InputAllowed = false;
+        networkClient = null;
         random = new System.Random(seed);
         points = 0;
         stickPushed = false;
@@ -119,8 +122,9 @@ public class TreeManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// The Left/Right buttons of this tree's player, and a mouse click when this tree is the one
-    /// nearest to it on screen (on the side of the tree where it fell).
+    /// The Left/Right buttons of this tree's player, and a mouse click (on the side of the tree
+    /// where it fell): online every click, as only this tree takes input; else when this tree is
+    /// the one nearest to it on screen.
     /// </summary>
     public void HandleInput()
     {
@@ -135,7 +139,7 @@ public class TreeManager : MonoBehaviour {
         if (Input.GetMouseButtonDown(0) && environment != null)
         {
             float x = Input.mousePosition.x;
-            if (NearestTree(x) == id)
+            if (GameEngine.Instance.mode == GameMode.NetworkMultiplayer || NearestTree(x) == id)
                 handleTreeHited(x < TreeScreenX(id), 1);
         }
     }
