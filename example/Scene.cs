@@ -435,8 +435,8 @@ public class Scene
 }
 
 /// <summary>
-/// The host's stand-in for the absent single-player menu's help button: it brings the help panel
-/// in and calls its OnShow, and its back button takes it out.
+/// The host's stand-in for the absent single-player menu's help button: it calls the help panel's
+/// OnShow, so the focus lands on a shown button, and brings it in; its back button takes it out.
 /// </summary>
 public class MenuHost : MonoBehaviour
 {
@@ -444,8 +444,8 @@ public class MenuHost : MonoBehaviour
 
     public void ShowHelp()
     {
-        GameEngine.Instance.BringInPanel(PanelId.HelpPanel);
         scene.helpPanel.OnShow();
+        GameEngine.Instance.BringInPanel(PanelId.HelpPanel);
     }
 
     public void HideHelp()

@@ -95,12 +95,32 @@ public class StatsTests
         TestScene.NoExceptions();
     }
 
-    /// <summary>A 16-character name gets "..."; finding the leaderboards asks for each board once and stops.</summary>
+    /// <summary>At start the avatar panel shows the skill and rank of the local player's own entry, below a better peer.</summary>
+    [Fact]
+    public void AvatarPanelShowsTheOwnEntryBelowTheTopAtStart()
+    {
+        TestScene.Start();
+        Scene scene = Scene.Load();
+        string board = LeaderboardID.leaderboards_skill.ToString();
+        new SteamPeer("Bob").UploadScore(board, 100);
+        CallResult<LeaderboardFindResult_t> found = CallResult<LeaderboardFindResult_t>.Create((result, failure) =>
+            SteamUserStats.UploadLeaderboardScore(result.m_hSteamLeaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, 30, null, 0));
+        found.Set(SteamUserStats.FindLeaderboard(board));
+        SteamAPI.RunCallbacks();
+        scene.Run(2f);
+
+        string screen = scene.Screen();
+        Assert.Contains("Skill: 30", screen);
+        Assert.Contains("Rank: 2", screen);
+        TestScene.NoExceptions();
+    }
+
+    /// <summary>A name over 16 characters is cut to 16 and gets "..."; finding the leaderboards asks for each board once and stops.</summary>
     [Fact]
     public void LongNameIsCutAndTheLeaderboardChainStops()
     {
         string name = System.Environment.GetEnvironmentVariable("STEAM_USER_NAME");
-        System.Environment.SetEnvironmentVariable("STEAM_USER_NAME", "ABCDEFGHIJKLMNOP");
+        System.Environment.SetEnvironmentVariable("STEAM_USER_NAME", "ABCDEFGHIJKLMNOPQ");
         Scene scene;
         try
         {

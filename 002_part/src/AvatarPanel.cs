@@ -90,9 +90,9 @@ public class AvatarPanel : MonoBehaviour
             Debug.Log("REFRESH PANELS");
         }
 
-        // Requests the range 1 to 1 of the skill board; only an entry whose Steam ID matches the
-        // local user updates the panel.
-        Platform.Current.DownloadLeaderboardEntries(LeaderboardID.leaderboards_skill, 1, 1, OnLeaderboardDownloaded);
+        // Requests the local user's own entry of the skill board (offsets 0 to 0 around him); only
+        // an entry whose Steam ID matches the local user updates the panel.
+        Platform.Current.DownloadLeaderboardEntries(LeaderboardID.leaderboards_skill, 0, 0, OnLeaderboardDownloaded);
     }
 
     protected void OnLeaderboardDownloaded(List<LeaderboardEntry_t> entries)
@@ -148,9 +148,8 @@ public class AvatarPanel : MonoBehaviour
     public void RefreshPlayerName()
     {
         string personaName = SteamFriends.GetPersonaName();
-        // Names of 16 or more characters are cut to 16 and get "...", so a 16-character name also
-        // gains the suffix.
-        if (personaName.Length >= 16)
+        // Names longer than 16 characters are cut to 16 and get "...".
+        if (personaName.Length > 16)
         {
             personaName = personaName.Substring(0, 16);
             personaName = string.Format("{0}...", personaName);
@@ -204,6 +203,7 @@ public class AvatarPanel : MonoBehaviour
 
                 return texture;
             }
+            Destroy(texture);
         }
         catch (System.Exception ex)
         {

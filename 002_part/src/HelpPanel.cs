@@ -20,6 +20,7 @@ public class HelpPanel : MonoBehaviour {
         // Gamepad navigation from Back must point at whichever paging button is active, since the
         // hidden one cannot take focus.
         backBtn.gamepadCompass.nextLeft = nextBtn.gameObject;
+        backBtn.gamepadCompass.nextRight = nextBtn.gameObject;
     }
 
     public void NextButton()

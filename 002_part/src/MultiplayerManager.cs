@@ -209,6 +209,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 			multiplayerScene.SetUpLumberJack(GetOpponentLobbyMember().lumberId, PlayerId.Two);
 			imServer = steamNetwork.IamLobbyOwner;
 			otherPlayer = new LobbyMember(GetOpponentLobbyMember());
+			steamIDRemote = otherPlayer.steamID;
 			thisPlayer = new LobbyMember(GetThisLobbyMember());
 			List<byte> l_directions = new List<byte>();
 			List<byte> l_strengths = new List<byte>();
@@ -482,9 +483,8 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 				diedPlayerId = 2;
 				// Ticks modulo int.MaxValue always fits in int and is never negative.
 				currSeed = (int)( System.DateTime.Now.Ticks % int.MaxValue );
-				// Random.value is in [0, 1], so the id is usually below the prefab count; for 4
-				// prefabs a value of 0.6 gives 2.
-				currEnvId = (int)( Random.value * GameEngine.Instance.environmentPrefabs.Length );
+				// An id below the prefab count.
+				currEnvId = Random.Range(0, GameEngine.Instance.environmentPrefabs.Length);
 
 				steamNetwork.SetLobbyData("EnvId", currEnvId.ToString());
 				steamNetwork.SetLobbyData("Seed", currSeed.ToString());
@@ -935,8 +935,8 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 		StopAllCoroutines();
 		if (steamIDRemote.m_SteamID != 0)
 		{
-			steamIDRemote = CSteamID.Nil;
 			steamNetwork.CloseP2PSessionWithUser(steamIDRemote);
+			steamIDRemote = CSteamID.Nil;
 		}
 		if (steamNetwork.IsLobbyExist)
 		{
@@ -954,7 +954,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 			if (steamNetwork.IamLobbyOwner)
 			{
 				currSeed = (int)(System.DateTime.Now.Ticks % int.MaxValue);
-				currEnvId = (int)(Random.value * GameEngine.Instance.environmentPrefabs.Length);
+				currEnvId = Random.Range(0, GameEngine.Instance.environmentPrefabs.Length);
 				if (currentRound > 0)
 				{
 					multiplayerScene.IncreaseRoundWinCountInRow();
@@ -1110,7 +1110,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 				}
 
 				int seed = (int)(System.DateTime.Now.Ticks % int.MaxValue);
-				int envId = (int)(Random.value * GameEngine.Instance.environmentPrefabs.Length);
+				int envId = Random.Range(0, GameEngine.Instance.environmentPrefabs.Length);
 				steamNetwork.SetLobbyData("Skill", GameEngine.Instance.UpdatePlayerSkill(true).ToString());
 				steamNetwork.SetLobbyData("Rank", GameEngine.Instance.LastRank.ToString());
 				steamNetwork.SetLobbyData("Name", string.Format("{0}'s lobby", SteamFriends.GetPersonaName()));
@@ -1282,6 +1282,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
         {
             imServer = steamNetwork.IamLobbyOwner;
             otherPlayer = new LobbyMember(GetOpponentLobbyMember());
+            steamIDRemote = otherPlayer.steamID;
             thisPlayer = new LobbyMember(GetThisLobbyMember());
             List<byte> l_directions = new List<byte>();
             List<byte> l_strengths = new List<byte>();

@@ -486,9 +486,8 @@ public class MultiplayerScene : MonoBehaviour {
 	public void RefreshPlayerName(int playerId) {			// scene object
 		string name = multiManager.GetPlayerName( playerId );
 		
-		// Names of 16 or more characters keep their first 16 and get "...". A 16-character name
-		// therefore shows as 19.
-		if(name.Length >= 16) {
+		// Names longer than 16 characters keep their first 16 and get "...".
+		if(name.Length > 16) {
 			name = name.Substring(0, 16);
 			name = string.Format("{0}...",name);
 		}

@@ -45,6 +45,7 @@ public class P2PAuthPlayer {
 
        public void DestroyPlayer () {
                EndGame();
+               m_BeginAuthResponse.Dispose();
                if ( networkTransport != null ) {
                        networkTransport.CloseConnection(SteamUser.GetSteamID());
                        networkTransport = null;
@@ -75,6 +76,9 @@ public class P2PAuthPlayer {
                haveAnswer = false;
 
                connectTime = Time.unscaledTime;
+               if (ticketIGaveThisUser != 0) {
+                       SteamUser.CancelAuthTicket( authTicketIGaveThisUser );
+               }
                ticketIGaveThisUser = 0;
                ticketHeGaveMe = 0;
        }
@@ -125,10 +129,11 @@ public class P2PAuthPlayer {
 
 
        public void EndGame () {
-               // Our ticket is cancelled, and his session ended, only if each step happened, so
-               // EndGame can be called again safely.
-               if (sentTicket) {
+               // Our ticket is cancelled if one was issued, sent or not, and his session ended,
+               // only if each step happened, so EndGame can be called again safely.
+               if (ticketIGaveThisUser != 0) {
                        SteamUser.CancelAuthTicket( authTicketIGaveThisUser );
+                       ticketIGaveThisUser = 0;
                        sentTicket = false;
                }
 

@@ -259,7 +259,8 @@ public class SteamAchievementsStats
     }
 
     /// <summary>
-    /// Gives onDownloaded the entries of global ranks rangeStart..rangeEnd (none on failure).
+    /// Gives onDownloaded the entries from rangeStart to rangeEnd around the local user's global rank
+    /// (none on failure, or when he has no entry).
     /// </summary>
     public void DownloadLeaderboardEntries(LeaderboardID id, int rangeStart, int rangeEnd, Action<List<LeaderboardEntry_t>> onDownloaded)
     {
@@ -272,7 +273,7 @@ public class SteamAchievementsStats
         }
         onLeaderboardDownloaded = onDownloaded;
         SteamAPICall_t handle = SteamUserStats.DownloadLeaderboardEntries(board,
-            ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, rangeStart, rangeEnd);
+            ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser, rangeStart, rangeEnd);
         m_LeaderboardScoresDownloaded.Set(handle);
     }
 

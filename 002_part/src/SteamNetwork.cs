@@ -232,6 +232,7 @@ public class SteamNetwork
             }
             else
             {
+                UnityEngine.Object.Destroy(avatar);
                 return null;
             }
         }

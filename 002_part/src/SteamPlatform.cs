@@ -62,6 +62,8 @@ public class SteamPlatform : MonoBehaviour, IPlatform
             steamAchievementsStats.RequestUserStats();
             steamAchievementsStats.FindLeaderboards();
         }
+        if (initComplete != null)
+            initComplete(SteamManager.Initialized);
     }
 
     /// <summary>
@@ -120,11 +122,10 @@ public class SteamPlatform : MonoBehaviour, IPlatform
             try
             {
                 osInfo = System.Environment.OSVersion;
-                // Only NT 6.x reads the minor version: 6.0 and 6.1 give true, 6.2 and 6.3 give
-                // false. Any other major version keeps the default true.
-                if (osInfo.Platform == System.PlatformID.Win32NT && osInfo.Version.Major == 6)
+                // NT 6.0 and 6.1 give true; 6.2, 6.3 and any later major version give false.
+                if (osInfo.Platform == System.PlatformID.Win32NT && osInfo.Version.Major >= 6)
                 {
-                    isWindows7 = (osInfo.Version.Minor < 2);
+                    isWindows7 = (osInfo.Version.Major == 6 && osInfo.Version.Minor < 2);
                 }
             }
             catch

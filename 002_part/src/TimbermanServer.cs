@@ -778,7 +778,7 @@ and logs in to the Steam back-end.
 
             // Refreshes the name and the score field the server browser shows for each
             // authenticated player.
-            SteamGameServer.BUpdateUserData( clientData[i].m_SteamIDUser, clientData[i].PersonaName, 15 );
+            SteamGameServer.BUpdateUserData( clientData[i].m_SteamIDUser, clientData[i].PersonaName, playerScores[i] );
         }
 
         SteamGameServer.SetGameData( "deathmatch" );
