@@ -76,9 +76,6 @@ public class P2PAuthPlayer {
                haveAnswer = false;
 
                connectTime = Time.unscaledTime;
-               if (ticketIGaveThisUser != 0) {
-                       SteamUser.CancelAuthTicket( authTicketIGaveThisUser );
-               }
                ticketIGaveThisUser = 0;
                ticketHeGaveMe = 0;
        }
@@ -129,11 +126,10 @@ public class P2PAuthPlayer {
 
 
        public void EndGame () {
-               // Our ticket is cancelled if one was issued, sent or not, and his session ended,
-               // only if each step happened, so EndGame can be called again safely.
-               if (ticketIGaveThisUser != 0) {
+               // Our ticket is cancelled, and his session ended, only if each step happened, so
+               // EndGame can be called again safely.
+               if (sentTicket) {
                        SteamUser.CancelAuthTicket( authTicketIGaveThisUser );
-                       ticketIGaveThisUser = 0;
                        sentTicket = false;
                }
 
