@@ -21,7 +21,7 @@ public class EnvironmentTests
         return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(new int[TreeManager.Height], (b, i) => tree.GetBranch(i)));
     }
 
-    /// J7: one seed gives both trees (and a rebuild) the same branches; chops kill at the first branch met; one player keeps tree 0.
+    /// One seed gives both trees (and a rebuild) the same branches; chops kill at the first branch met; one player keeps tree 0.
     [Fact]
     public void SeededTreesMatchAndTheFirstBranchMetKills()
     {

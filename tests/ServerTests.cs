@@ -55,7 +55,7 @@ public class ServerTests
     static bool AuthOk(P2PAuthPlayer player) => (bool)typeof(P2PAuthPlayer)
         .GetMethod("BIsAuthOk", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(player, null);
 
-    /// <summary>J8: a client connects, authenticates, lives past 5 s by its updates, pings and leaves.</summary>
+    /// <summary>A client connects, authenticates, lives past 5 s by its updates, pings and leaves.</summary>
     [Fact]
     public void ClientConnectsAuthenticatesUpdatesPingsAndLeaves()
     {
@@ -93,7 +93,7 @@ public class ServerTests
         TestScene.NoExceptions();
     }
 
-    /// <summary>J8: a bad ticket and a third player are refused; players hear the exit on destroy.</summary>
+    /// <summary>A bad ticket and a third player are refused; players hear the exit on destroy.</summary>
     [Fact]
     public void BadTicketAndThirdPlayerAreRefusedAndExitReachesPlayers()
     {
@@ -114,7 +114,7 @@ public class ServerTests
         TestScene.NoExceptions();
     }
 
-    /// <summary>J8: waiting goes active with a player; updates for another's slot keep no one past 5 s.</summary>
+    /// <summary>Waiting goes active with a player; updates for another's slot keep no one past 5 s.</summary>
     [Fact]
     public void GoesActiveWithAPlayerAndSilentPlayersTimeOut()
     {
@@ -139,7 +139,7 @@ public class ServerTests
         TestScene.NoExceptions();
     }
 
-    /// <summary>J9: the peer starts; his ticket submitted, ours sent once in reply, Steam's answer recorded.</summary>
+    /// <summary>The peer starts; his ticket submitted, ours sent once in reply, Steam's answer recorded.</summary>
     [Fact]
     public void PeerStartsTicketExchangeAndSteamAnswerIsRecorded()
     {
@@ -160,7 +160,7 @@ public class ServerTests
         TestScene.NoExceptions();
     }
 
-    /// <summary>J9: a ticket of another sender is refused; we start; EndGame cancels ours and ends his.</summary>
+    /// <summary>A ticket of another sender is refused; we start; EndGame cancels ours and ends his.</summary>
     [Fact]
     public void ForeignTicketRefusedAndEndGameCancelsOursAndEndsHis()
     {
