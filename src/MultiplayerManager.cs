@@ -156,12 +156,12 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 		steamNetwork = (Platform.Current as SteamPlatform).Network;
 		steamNetwork.SetReceiver(this);
 
-		ulong str1 = WasInvitedToLobby();
+		ulong invitedLobbyId = WasInvitedToLobby();
 
-        if (str1  > 0)
+        if (invitedLobbyId > 0)
         {
 			GameEngine.Instance.StopShowMainMenu();
-            StartCoroutine(WasInvited(str1));
+            StartCoroutine(WasInvited(invitedLobbyId));
         }
 
 		multiplayerScene.setInputAllowed(PlayerId.One, false);
@@ -211,8 +211,6 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 			otherPlayer = new LobbyMember(GetOpponentLobbyMember());
 			steamIDRemote = otherPlayer.steamID;
 			thisPlayer = new LobbyMember(GetThisLobbyMember());
-			List<byte> l_directions = new List<byte>();
-			List<byte> l_strengths = new List<byte>();
 			diedSend = false;
 			multiplayerScene.GetTreeManager(0).networkClient = this;
 			multiplayerScene.GetTreeManager(1).networkClient = this;
@@ -360,7 +358,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 				return false;
 			}
 
-			if (Platform.Current.AllowDebug && Platform.Current.AllowDebug)
+			if (Platform.Current.AllowDebug)
 			{
 				Debug.Log("Refresh members... id: " + i + ", name: " + lobbyMember.name + ", lumberId: " + lobbyMember.lumberId + ", isReady: " + lobbyMember.isReady);
 			}
@@ -378,11 +376,11 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 		return true;
 	}
 
-	public LobbyMember GetLobbyMember(ulong streamId)
+	public LobbyMember GetLobbyMember(ulong steamId)
 	{
-		if (lobbyMembers.ContainsKey(streamId))
+		if (lobbyMembers.ContainsKey(steamId))
 		{
-			return lobbyMembers[streamId];
+			return lobbyMembers[steamId];
 		}
 		return null;
 	}
@@ -623,12 +621,12 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 					}
 					// Maps the remote report back to local indices: 0 when the remote side died
 					// (local One in the report), otherwise 1.
-					int playerId = 0;
+					int playerId = (int)PlayerId.One;
 					if (puDiedPlayerId == (int)PlayerId.One || puDiedPlayerId == (int)PlayerId.One_Game_Over)
 					{
-						playerId = 0;
+						playerId = (int)PlayerId.One;
 					} else {
-						playerId = 1;
+						playerId = (int)PlayerId.Two;
 					}
 					// Marks this round's death as already reported so Update does not send a
 					// second died update back.
@@ -639,7 +637,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 				break;
 			case TimbermanNetworkMessage.Ready:
 				GetOpponentLobbyMember().isReady = true;
-				multiplayerScene.SetReadyText(1, true);
+				multiplayerScene.SetReadyText((int)PlayerId.Two, true);
 				break;
 			default:
 				break;
@@ -804,7 +802,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 
 	public Texture2D GetPlayerAvatar(int playerId)
 	{
-		if (playerId == 0)
+		if (playerId == (int)PlayerId.One)
 		{
 			return steamNetwork.GetLobbyMemberAvatar(GetThisLobbyMember());
 		}
@@ -816,7 +814,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 
 	public int GetPlayerSkill(int playerId)
 	{
-		if (playerId == 0)
+		if (playerId == (int)PlayerId.One)
 		{
 			if(GetThisLobbyMember() == null)
 				return -1;
@@ -829,7 +827,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 	
 	public int GetPlayerRank(int playerId)
 	{
-		if (playerId == 0)
+		if (playerId == (int)PlayerId.One)
 		{
 			if(GetThisLobbyMember() == null)
 				return -1;
@@ -842,7 +840,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 
 	public string GetPlayerName(int playerId)
 	{
-		if (playerId == 0)
+		if (playerId == (int)PlayerId.One)
 		{
 			if(GetThisLobbyMember() == null)
 				return "?";
@@ -1052,10 +1050,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 		LobbyMember opponent = GetOpponentLobbyMember();
 		multiplayerScene.ChangeStatusMsg(" ");
 
-        int rank    = opponent.rank;
-        int skill   = opponent.skill;
-
-        multiplayerScene.opponentPanel.UpdateInfo(rank, skill,  opponent.name, multiplayerScene.GetPlayerTwoAvatarTexture());
+        multiplayerScene.opponentPanel.UpdateInfo(opponent.rank, opponent.skill, opponent.name, multiplayerScene.GetPlayerTwoAvatarTexture());
 		GameEngine.Instance.DismissPanel(PanelId.LobbyPanel, null);
 		GameEngine.Instance.BringInPanel(PanelId.OpponentPanel, null);
 		yield return new WaitForSeconds(3.1f);
@@ -1246,9 +1241,9 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 		{
 		case ClientState.WaitingForReady:
 		case ClientState.Died:
-			bool IsReady = CheckIfAllReady();
+			bool allReady = CheckIfAllReady();
 			multiplayerScene.SetReadyText((int)PlayerId.Two, GetOpponentLobbyMember().isReady);
-			if (IsReady)
+			if (allReady)
 			{
 				PlayersReadyInLobby();
 			}
@@ -1284,8 +1279,6 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
             otherPlayer = new LobbyMember(GetOpponentLobbyMember());
             steamIDRemote = otherPlayer.steamID;
             thisPlayer = new LobbyMember(GetThisLobbyMember());
-            List<byte> l_directions = new List<byte>();
-            List<byte> l_strengths = new List<byte>();
             diedSend = false;
             multiplayerScene.GetTreeManager(0).networkClient = this;
             multiplayerScene.GetTreeManager(1).networkClient = this;
@@ -1461,7 +1454,7 @@ public class MultiplayerManager : MonoBehaviour, INetworkClient, INetworkReceive
 				return;
 			} else {
 				// For example, 25 matching lobbies give a count of 10.
-				m_LobbyCount = (uint)Mathf.Clamp((float)pCallback.m_nLobbiesMatching, 0f, 10f);
+				m_LobbyCount = (uint)Mathf.Clamp(pCallback.m_nLobbiesMatching, 0f, 10f);
 				clientState = ClientState.SelectingLobby;
 			}
 		} else {
