@@ -28,10 +28,10 @@ public class P2PAuthPlayer {
        /// Ticket buffers are 1024 bytes; the actual length is kept in the matching uint field.
        /// </summary>
        byte[] arrTicketIGaveThisUser = new byte[1024];
-       uint ticketIGaveThisUser;
+       uint ticketIGaveThisUserLength;
 
        byte[] arrTicketHeGaveMe = new byte[1024];
-       uint ticketHeGaveMe;
+       uint ticketHeGaveMeLength;
 
        float connectTime;
        float ticketTime;
@@ -76,14 +76,14 @@ public class P2PAuthPlayer {
                haveAnswer = false;
 
                connectTime = Time.unscaledTime;
-               ticketIGaveThisUser = 0;
-               ticketHeGaveMe = 0;
+               ticketIGaveThisUserLength = 0;
+               ticketHeGaveMeLength = 0;
        }
 
        public void StartAuthPlayer () {
                // A ticket is requested once per InitPlayer; later calls resend the same bytes.
-               if (ticketIGaveThisUser == 0) {
-                       authTicketIGaveThisUser = SteamUser.GetAuthSessionTicket( arrTicketIGaveThisUser, arrTicketIGaveThisUser.Length, out ticketIGaveThisUser );
+               if (ticketIGaveThisUserLength == 0) {
+                       authTicketIGaveThisUser = SteamUser.GetAuthSessionTicket( arrTicketIGaveThisUser, arrTicketIGaveThisUser.Length, out ticketIGaveThisUserLength );
                }
 
                sentTicket = networkTransport.SendTicket( SteamUser.GetSteamID(), steamID, arrTicketIGaveThisUser );
@@ -153,12 +153,12 @@ public class P2PAuthPlayer {
                                                return false;
                                        }
 
-                                       ticketHeGaveMe = data.GetTokenLen();
+                                       ticketHeGaveMeLength = data.GetTokenLen();
 
                                        // The token is cloned so the stored ticket does not share
                                        // memory with the parsed message.
                                        arrTicketHeGaveMe = data.GetTokenPtr().Clone() as byte[];
-                                       beginAuthSessionResult = SteamUser.BeginAuthSession( arrTicketHeGaveMe, (int)ticketHeGaveMe, steamID );
+                                       beginAuthSessionResult = SteamUser.BeginAuthSession( arrTicketHeGaveMe, (int)ticketHeGaveMeLength, steamID );
 
                                        submittedHisTicket = true;
                                        Debug.Log( string.Format("P2P:: ReceivedTicket from account={0}", steamID.GetAccountID().m_AccountID  ) );

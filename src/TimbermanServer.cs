@@ -33,7 +33,7 @@ public class TimbermanServer : MonoBehaviour
     /// Passed to InitGameServer as the bind address; 0 matches INADDR_ANY, so the server listens on
     /// all interfaces.
     /// </summary>
-    public uint IP = 0;
+    public uint IP = INADDR_ANY;
 
 	// How long should we wait after a server update before we assume the client is no longer available?
 	public const float SERVER_TIMEOUT_SECONDS = 5.0f;
@@ -100,7 +100,7 @@ public class TimbermanServer : MonoBehaviour
 
 		// Register our callbacks
 		this.m_CallbackSteamServersConnected = Callback<SteamServersConnected_t>.Create( OnSteamServersConnected );
-		this.m_CallbackSteamServersDisconnected = Callback<SteamServersDisconnected_t>.Create( SteamServersDisconnected );
+		this.m_CallbackSteamServersDisconnected = Callback<SteamServersDisconnected_t>.Create( OnSteamServersDisconnected );
 		this.m_CallbackSteamServerConnectFailure = Callback<SteamServerConnectFailure_t>.Create( OnSteamServerConnectFailure );
 		this.m_CallbackPolicyResponse = Callback<GSPolicyResponse_t>.Create( OnPolicyResponse );
         this.m_CallbackValidateAuthTicketResponse = Callback<ValidateAuthTicketResponse_t>.Create( OnValidateAuthTicketResponse );
@@ -264,7 +264,7 @@ and logs in to the Steam back-end.
 
         // Pending and authenticated players count together against the two-player limit, so a
         // third request is refused even while one of the others is still being validated.
-        if ( numPlayers >= 2 ) {
+        if ( numPlayers >= MAX_PLAYERS ) {
             var msg = new MsgServerFailAuthentication_t();
             var bytes = msg.ToBytes();
 
@@ -711,7 +711,7 @@ and logs in to the Steam back-end.
     }
 
 
-	void SteamServersDisconnected( SteamServersDisconnected_t param )
+	void OnSteamServersDisconnected( SteamServersDisconnected_t param )
     {
         m_bConnectedToSteam = false;
         Debug.Log("TimbermanServer got logged out of Steam\n");
@@ -762,8 +762,7 @@ and logs in to the Steam back-end.
 
 		// The name comes from the local player's name when a MultiplayerManager is present;
 		// otherwise a fixed fallback is used.
-		string mission = multiplayerManager ? string.Format("{0}'s game", multiplayerManager.GetLocalPlayerName()) : "Timberman!";
-		m_sServerName = mission;
+		m_sServerName = multiplayerManager ? string.Format("{0}'s game", multiplayerManager.GetLocalPlayerName()) : "Timberman!";
 
         SteamGameServer.SetMaxPlayerCount(MAX_PLAYERS);
         SteamGameServer.SetPasswordProtected(false);
