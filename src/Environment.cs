@@ -54,12 +54,10 @@ public class Environment : MonoBehaviour {
                 InstantiateTree(i);
         else if (treeManager.Count > playerCount)
         {
-            int init = treeManager.Count - 1;
-
             // Walks down from the last tree, so RemoveAt on the last element always removes the
             // tree just destroyed. For example, with 3 trees and 1 player, trees 2 and 1 go,
             // leaving tree 0.
-            for (int i = init; i >= playerCount; i--)
+            for (int i = treeManager.Count - 1; i >= playerCount; i--)
             {
                 treeManager[i].SelfDestroy();
                 treeManager.RemoveAt(treeManager.Count - 1);
@@ -85,8 +83,7 @@ public class Environment : MonoBehaviour {
         else
             go.transform.localPosition = Vector3.zero;
 
-        TreeManager t = go.GetComponent<TreeManager>();
-        treeManager.Add(t);
+        treeManager.Add(go.GetComponent<TreeManager>());
     }
 
     public void SelfDestroy()
@@ -126,11 +123,11 @@ public class Environment : MonoBehaviour {
             treeManager[i].clear();
     }
 
-    public void setLumberJack(Lumberjack lmp, bool colliderActive, int id = 0)
+    public void setLumberJack(Lumberjack lumberjack, bool colliderActive, int id = 0)
     {
         if (id < treeManager.Count)
         {
-            treeManager[id].setLumberJack(lmp, colliderActive);
+            treeManager[id].setLumberJack(lumberjack, colliderActive);
             // Only tree 0 is marked as the local player; every other id is treated as remote.
             treeManager[id].isLocalPlayer = id == 0;
         }
@@ -152,10 +149,10 @@ public class Environment : MonoBehaviour {
         }
     }
 
-    public void setTimberTexture(Texture text, int id = 0)
+    public void setTimberTexture(Texture texture, int id = 0)
     {
         if (id < treeManager.Count)
-            treeManager[id].setTimberTexture(text);
+            treeManager[id].setTimberTexture(texture);
         else
         {
             if (Platform.Current.AllowDebug)
@@ -225,10 +222,10 @@ public class Environment : MonoBehaviour {
     public void setInptAllowed(PlayerId playerId, bool state)
     {
         // The PlayerId value is used directly as the tree index.
-        var id = ((int)playerId);
+        var id = (int)playerId;
         if (id < treeManager.Count)
         {
-            if(Platform.Current.AllowDebug && Platform.Current.AllowDebug)
+            if(Platform.Current.AllowDebug)
                 Debug.Log("setInptAllowed: " + id);
             treeManager[id].InputAllowed = state;
         }

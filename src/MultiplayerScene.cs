@@ -449,23 +449,23 @@ public class MultiplayerScene : MonoBehaviour {
 		if(playerId == 0) {
 			Bounds rankBounds = avatarRank[0].renderer.bounds;
 			Transform skillTransform = avatarSkill[0].transform.parent;
-			Vector3 skillTransformLocalPos = skillTransform.transform.localPosition;
+			Vector3 skillTransformLocalPos = skillTransform.localPosition;
 			skillTransformLocalPos.x = -0.14f + rankBounds.size.x + 0.8f;
-			skillTransform.transform.localPosition = skillTransformLocalPos;
+			skillTransform.localPosition = skillTransformLocalPos;
 		}
 		else {
 			float xPosition = avatarRank[1].transform.localPosition.x;
 			
-			Bounds prevRenderer = avatarRank[1].renderer.bounds;
-			xPosition -= prevRenderer.size.x;
+			Bounds prevBounds = avatarRank[1].renderer.bounds;
+			xPosition -= prevBounds.size.x;
 			xPosition -= 0.4f;
 			
 			Vector3 localPosition = player2Rank.transform.localPosition;
 			localPosition.x = xPosition;
 			player2Rank.transform.localPosition = localPosition;
 			
-			prevRenderer = player2Rank.renderer.bounds;
-			xPosition -= prevRenderer.size.x;
+			prevBounds = player2Rank.renderer.bounds;
+			xPosition -= prevBounds.size.x;
 			xPosition -= 0.4f;
 			xPosition -= 0.2f;
 			
@@ -473,8 +473,8 @@ public class MultiplayerScene : MonoBehaviour {
 			localPosition.x = xPosition;
 			avatarSkill[1].transform.localPosition = localPosition;
 			
-			prevRenderer = avatarSkill[1].renderer.bounds;
-			xPosition -= prevRenderer.size.x;
+			prevBounds = avatarSkill[1].renderer.bounds;
+			xPosition -= prevBounds.size.x;
 			xPosition -= 0.4f;
 			
 			localPosition = player2SKill.transform.localPosition;

@@ -191,17 +191,17 @@ public class TreeManager : MonoBehaviour {
     /// <summary>
     /// Puts him under this tree, alive, on the right side; a previous lumberjack goes.
     /// </summary>
-    public void setLumberJack(Lumberjack lmp, bool colliderActive)
+    public void setLumberJack(Lumberjack newLumberjack, bool colliderActive)
     {
-        if (lumberJack != null && lumberJack != lmp)
+        if (lumberJack != null && lumberJack != newLumberjack)
             Destroy(lumberJack.gameObject);
-        lumberJack = lmp;
-        if (lmp == null)
+        lumberJack = newLumberjack;
+        if (newLumberjack == null)
             return;
-        lmp.transform.parent = transform;
-        lmp.Revive();
+        newLumberjack.transform.parent = transform;
+        newLumberjack.Revive();
         StandOn(false);
-        lmp.setColliderActive(colliderActive);
+        newLumberjack.setColliderActive(colliderActive);
     }
 
     public void setTimberPlaying()
