@@ -519,8 +519,6 @@ public class UIGamepadManager : MonoBehaviour
 			return null;
 		}
 		
-		GameObject goNext = null;
-		
 		if(activeControl != null)
 		{
 			// no nav unless we're "hovering"
@@ -534,7 +532,7 @@ public class UIGamepadManager : MonoBehaviour
 			}
 		}
 
-		return goNext;
+		return null;
 	}
 	
 	/// <summary>
