@@ -27,10 +27,7 @@ public class Platform : MonoBehaviour
         // Keeps the platform object alive across scene loads, so it is created only once.
         DontDestroyOnLoad(go);
 
-        IPlatform comp;
-        comp = go.AddComponent<SteamPlatform>();
-        
-        return comp;
+        return go.AddComponent<SteamPlatform>();
     }
 
     public static void Initialize()

@@ -40,7 +40,7 @@ public class SteamNetwork
     protected Callback<P2PSessionConnectFail_t> m_P2PSessionConnectFail;
     protected Callback<SocketStatusCallback_t> m_SocketStatusCallback_t;
 
-    private CSteamID steamIDRemote = new CSteamID(0);
+    private CSteamID steamIDRemote = CSteamID.Nil;
 
     private INetworkReceiver m_NetworkReceiver;
 
